@@ -9,7 +9,6 @@ using Monocle;
 using Celeste.Mod.Entities;
 using Celeste.Mod.GravityHelper.Components;
 using Input = Celeste.Input;
-using MonoMod.Utils;
 namespace Celeste.Mod.CrossoverShareware
 {
     public class MarioDoor
