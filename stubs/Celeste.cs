@@ -118,11 +118,9 @@ public class TalkComponent : Component
 {
     public class TalkComponentUI : Entity
     {
-        public TalkComponent Handler;
-
+        // Nothing is drawn here.
         public TalkComponentUI(TalkComponent handler)
         {
-            Handler = handler;
         }
     }
 

@@ -33,7 +33,7 @@ namespace Celeste.Mod
     {
     }
 
-    public enum LogLevel { Verbose, Debug, Info, Warn, Error }
+    public enum LogLevel { Verbose }
 
     // Nothing is logged here.
     public static class Logger
