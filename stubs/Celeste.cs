@@ -142,7 +142,7 @@ public class TalkComponent : Component
             Entity.Scene.Add(UI = new TalkComponentUI(this));
         }
         Player player = Entity.Scene.Tracker.GetEntity<Player>();
-        if (Input.Talk && player != null && player.CollideRect(new Rectangle((int)Entity.X + bounds.X, (int)Entity.Position.Y + bounds.Y, bounds.Width, bounds.Height)))
+        if (Input.Talk && player != null && player.CollideRect(new Rectangle((int)Entity.Position.X + bounds.X, (int)Entity.Position.Y + bounds.Y, bounds.Width, bounds.Height)))
         {
             onTalk(player);
         }
