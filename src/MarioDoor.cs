@@ -189,7 +189,7 @@ namespace Celeste.Mod.CrossoverShareware
                     // TeleportTo with Transition intro does not place the player at the target, so
                     // the position is set from the new level bounds plus the target offset; e.g.
                     // bounds (320, 0) and target (40, 96) give (360, 96).
-                    player.Position = new Vector2((float)level.Bounds.X + tpX, (float)level.Bounds.Y + tpY);
+                    player.Position = new Vector2(level.Bounds.X + tpX, level.Bounds.Y + tpY);
                     // Gravity follows this door's orientation, so entering an upside-down door
                     // arrives inverted.
                     level.Session.SetFlag("GravityHelper_PlayerInverted", flip);
@@ -231,7 +231,7 @@ namespace Celeste.Mod.CrossoverShareware
                 SpotlightWipe.FocusPoint = this.Position - Calc.Floor(this.SceneAs<Level>().Camera.Position) - new Vector2(0f, 16f);
                 // The wipe calls Transition when finished, so the teleport happens behind the
                 // closed spotlight.
-                SpotlightWipe wipe = new SpotlightWipe(base.Scene,false, new Action(this.Transition));
+                new SpotlightWipe(base.Scene,false, this.Transition);
             }
             public override void Update()
             {
