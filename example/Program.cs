@@ -24,7 +24,7 @@ do
 {
     level.Update();
 }
-while (player.StateMachine.State != 0);
+while (player.StateMachine.State != Player.StNormal);
 Console.WriteLine($"Room {level.Session.Level}, player at {player.Position}");
 foreach (string flag in new[] { "PMDoor_a:1", "PMDoor_b:2", "GravityHelper_PlayerInverted" })
 {

@@ -113,8 +113,8 @@ namespace Celeste.Mod.CrossoverShareware
                 if (lockEnabled)
                 {
                     if (base.SceneAs<Level>().Session.GetFlag(flag)) {
-                        // State 11 freezes player input while the unlock and open animations run.
-                        player.StateMachine.State = 11;
+                        // The dummy state freezes player input while the unlock and open animations run.
+                        player.StateMachine.State = Player.StDummy;
                         Audio.Play("event:/CrossoverShareware/Shareware_DoorLock");
                         Lock.Play("Unlock");
                         // Opening is chained: unlock finishes, then the door's next last frame
@@ -128,7 +128,7 @@ namespace Celeste.Mod.CrossoverShareware
                     }
                 }
                 else {
-                    player.StateMachine.State = 11;
+                    player.StateMachine.State = Player.StDummy;
                     Door.OnLastFrame += DoorChange;
                 }
             }
@@ -154,7 +154,7 @@ namespace Celeste.Mod.CrossoverShareware
             public IEnumerator OpenClose()
             {
                 Player theplayer = base.SceneAs<Level>().Tracker.GetEntity<Player>();
-                theplayer.StateMachine.State = 11;
+                theplayer.StateMachine.State = Player.StDummy;
                 Audio.Play("event:/CrossoverShareware/Shareware_DoorClose");
                 Door.Play("Open");
                 Door.OnLastFrame += DoorOpened;
@@ -162,7 +162,7 @@ namespace Celeste.Mod.CrossoverShareware
                 Depth = 100;
                 yield return 0.3f;
                 Door.Play("Close");
-                theplayer.StateMachine.State = 0;
+                theplayer.StateMachine.State = Player.StNormal;
             }
             private void DoorOpened(string obj)
             {
@@ -217,7 +217,7 @@ namespace Celeste.Mod.CrossoverShareware
                     // reset to the normal state here.
                     if (!checker)
                     {
-                        player.StateMachine.State = 0;
+                        player.StateMachine.State = Player.StNormal;
                     }
                 }
                 

@@ -94,6 +94,7 @@ public class Level : Scene
 
 public class Player : Entity
 {
+    public const int StNormal = 0, StDummy = 11;
     public enum IntroTypes { Transition, WalkInRight, WalkInLeft }
 
     public StateMachine StateMachine = new StateMachine();

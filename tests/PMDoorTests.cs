@@ -65,7 +65,7 @@ public class PMDoorTests
             level.Update();
         }
         Assert.Equal("a", level.Session.Level);
-        Assert.Equal(0, level.Tracker.GetEntity<Player>().StateMachine.State);
+        Assert.Equal(Player.StNormal, level.Tracker.GetEntity<Player>().StateMachine.State);
     }
 
     [Theory]
@@ -86,11 +86,11 @@ public class PMDoorTests
             MarioDoor.PMDoor exit = level.Tracker.GetEntity<MarioDoor.PMDoor>();
             Assert.Single(exit.Components.OfType<Sprite>());
             Assert.True(level.Session.GetFlag("PMDoor_b:2"));
-            Assert.Equal(11, player.StateMachine.State);
-            RunUntil(level, () => player.StateMachine.State == 0);
+            Assert.Equal(Player.StDummy, player.StateMachine.State);
+            RunUntil(level, () => player.StateMachine.State == Player.StNormal);
             Assert.Equal("Close", exit.Get<Sprite>().CurrentAnimationID);
         }
-        Assert.Equal(0, player.StateMachine.State);
+        Assert.Equal(Player.StNormal, player.StateMachine.State);
     }
 
     [Theory]
