@@ -171,7 +171,7 @@ namespace Celeste.Mod.CrossoverShareware
             }
             private void Transition()
             {
-                bool checker = false;
+                bool exitDoorFound = false;
                 // Marks this door as used so it comes back unlocked on reload.
                 base.SceneAs<Level>().Session.SetFlag("PMDoor_" + id.Key, true);
                 if (transrights)
@@ -193,29 +193,29 @@ namespace Celeste.Mod.CrossoverShareware
                     // Gravity follows this door's orientation, so entering an upside-down door
                     // arrives inverted.
                     level.Session.SetFlag("GravityHelper_PlayerInverted", flip);
-                    foreach (PMDoor doors in level.Tracker.GetEntities<PMDoor>())
+                    foreach (PMDoor door in level.Tracker.GetEntities<PMDoor>())
                     {
                         
                         // Any door overlapping the arrival spot is treated as the exit door:
                         // unlocked, flagged, drawn in front and played open and closed.
-                        if (doors.CollideCheck(player))
+                        if (door.CollideCheck(player))
                         {
-                            checker = true;
-                            if (doors.lockEnabled)
+                            exitDoorFound = true;
+                            if (door.lockEnabled)
                             {
-                                doors.Remove(doors.Lock);
-                                doors.lockEnabled = false;
-                                level.Session.SetFlag("PMDoor_" + doors.id.Key, true);
+                                door.Remove(door.Lock);
+                                door.lockEnabled = false;
+                                level.Session.SetFlag("PMDoor_" + door.id.Key, true);
                             }
                             // Depth -13000 draws the door over the player until OpenClose resets
                             // it.
-                            doors.Depth = -13000;
-                            doors.Add(new Coroutine(doors.OpenClose()));
+                            door.Depth = -13000;
+                            door.Add(new Coroutine(door.OpenClose()));
                         }
                     }
                     // With no exit door, nothing else would give control back, so the player is
                     // reset to the normal state here.
-                    if (!checker)
+                    if (!exitDoorFound)
                     {
                         player.StateMachine.State = Player.StNormal;
                     }
